@@ -154,6 +154,7 @@ namespace GardeVik {
     }
     //classes for each application, to be inherited
     public abstract class AppClass {
+        public enum appType { FlashPlayer = 4, Java = 5 }
         public int appID;
         public string appName;
         public string appInfo;
