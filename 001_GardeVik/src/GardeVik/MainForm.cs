@@ -46,7 +46,7 @@ namespace GardeVik
         private string urlConfig = "/update/ah.update";
         private string urlInfo = "";
         private string strMainSite = "http://www.vendor.example";
-        private string urlPath = "https://www.vendor.example";
+        private string urlPath = PelbeRex.Properties.Settings.Default.urlPath;
         private bool htmlDocLoaded = false;
         private bool bScanNow = true;
         private bool bScanCancelled = false;
@@ -127,7 +127,15 @@ namespace GardeVik
             WindowsIdentity wi = WindowsIdentity.GetCurrent();
             if (wi != null)
             {
-                strSID = wi.User.ToString();
+                try
+                {
+                    strSID = wi.User.ToString();
+                }
+                catch (NotImplementedException)
+                {
+                    // No SIDs on this platform: strSID stays empty, and the engine reads the
+                    // user's values at the root of HKEY_USERS.
+                }
             }
 
             /// Check mutex service
@@ -184,6 +192,7 @@ namespace GardeVik
 
             webBrowserAH.ObjectForScripting = this;
             ahAutoUpdate.webClient = ahWebClient;
+            ahAutoUpdate.ahApps = ahApps;
             ahInfoUpdate.webClient = ahWebClient;
             openToolStripMenuItem.Enabled = true;
             updateToolStripMenuItem.Enabled = true;

@@ -15,5 +15,16 @@ namespace PelbeRex.Properties {
                 return defaultInstance;
             }
         }
+        
+        /// <summary>
+        /// Base address of the update and news server; GardeVik.exe.config can point it elsewhere.
+        /// </summary>
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://www.vendor.example")]
+        public string urlPath {
+            get {
+                return ((string)(this["urlPath"]));
+            }
+        }
     }
 }
