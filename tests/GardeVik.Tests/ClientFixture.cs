@@ -24,6 +24,8 @@ namespace GardeVik.Tests
     {
         public Layout layout = new Layout();
         public MainForm mainForm;
+        /// <summary>Whether a Yes/No message box is answered Yes rather than closed.</summary>
+        public bool bAnswerYes = false;
         private ServiceHost serviceHost;
         private Mutex engineMutex;
         private Thread uiThread;
@@ -104,12 +106,17 @@ namespace GardeVik.Tests
             }
         }
 
-        private static void CloseDialogs()
+        private void CloseDialogs()
         {
             foreach (Form form in Application.OpenForms)
             {
                 if (form.Modal)
                 {
+                    if (bAnswerYes)
+                    {
+                        form.DialogResult = DialogResult.Yes;
+                        return;
+                    }
                     form.Close();
                     return;
                 }
