@@ -148,6 +148,7 @@ namespace GardeVik.Tests
         {
             serviceHost.Close();
             engineMutex.ReleaseMutex();
+            layout.Dispose();
         }
     }
 
