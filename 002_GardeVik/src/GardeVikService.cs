@@ -106,59 +106,19 @@ namespace GardeVik
             return appDetected;
         }
 
-        /// <summary>
-        /// An unknown appID and a plug-in that throws both give null, which the client counts as a
-        /// failed check without ending its scan.
-        /// </summary>
         public SecurityCheck StartCheck(Int32 appID, Int32 checkID)
         {
-            AppClass app = GetApp(appID);
-            if (app == null)
-            {
-                return null;
-            }
-            try
-            {
-                return app.StartCheckFromID(checkID);
-            }
-            catch (Exception)
-            {
-                return null;
-            }
+            return StartOnApp(appID, app => app.StartCheckFromID(checkID));
         }
 
         public SecurityCheck StartFix(Int32 appID, Int32 checkID)
         {
-            AppClass app = GetApp(appID);
-            if (app == null)
-            {
-                return null;
-            }
-            try
-            {
-                return app.StartFixFromID(checkID);
-            }
-            catch (Exception)
-            {
-                return null;
-            }
+            return StartOnApp(appID, app => app.StartFixFromID(checkID));
         }
 
         public SecurityCheck StartBackup(Int32 appID, Int32 checkID)
         {
-            AppClass app = GetApp(appID);
-            if (app == null)
-            {
-                return null;
-            }
-            try
-            {
-                return app.StartBackupFromID(checkID);
-            }
-            catch (Exception)
-            {
-                return null;
-            }
+            return StartOnApp(appID, app => app.StartBackupFromID(checkID));
         }
 
         public void SetHKLMValue(string keyName, string valueName, object value)
@@ -193,13 +153,24 @@ namespace GardeVik
             return true;
         }
 
-        private AppClass GetApp(Int32 appID)
+        /// <summary>
+        /// An unknown appID and a plug-in that throws both give null, which the client counts as a
+        /// failed check without ending its scan.
+        /// </summary>
+        private SecurityCheck StartOnApp(Int32 appID, Func<AppClass, SecurityCheck> start)
         {
             foreach (AppClass app in appList)
             {
                 if (app.appID == appID)
                 {
-                    return app;
+                    try
+                    {
+                        return start(app);
+                    }
+                    catch (Exception)
+                    {
+                        return null;
+                    }
                 }
             }
             return null;
