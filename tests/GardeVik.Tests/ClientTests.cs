@@ -131,7 +131,11 @@ namespace GardeVik.Tests
             // The UI culture that the form keeps for its workers.
             FieldInfo currentCI = typeof(MainForm).GetField("currentCI", BindingFlags.NonPublic | BindingFlags.Instance);
             Assert.Equal("fr", ((System.Globalization.CultureInfo)currentCI.GetValue(fixture.mainForm)).Name);
+            // The tray menu is relabelled from the French satellite, then from the English set again.
+            FieldInfo exitItem = typeof(MainForm).GetField("exitToolStripMenuItem", BindingFlags.NonPublic | BindingFlags.Instance);
+            Assert.Equal("Quitter", fixture.Run(f => ((System.Windows.Forms.ToolStripMenuItem)exitItem.GetValue(f)).Text));
             Assert.True(fixture.Run(f => f.SetLanguage("EN")));
+            Assert.Equal("Exit", fixture.Run(f => ((System.Windows.Forms.ToolStripMenuItem)exitItem.GetValue(f)).Text));
         }
 
         [Fact]
