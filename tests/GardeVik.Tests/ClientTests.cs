@@ -3,13 +3,18 @@ extern alias client;
 
 using System;
 using System.IO;
+using System.Drawing;
 using System.Linq;
+using System.Net;
 using System.Reflection;
 using System.Threading;
 using System.Xml;
 using Microsoft.Win32;
 using Xunit;
 using MainForm = client::GardeVik.MainForm;
+using WebClientAH = client::GardeVik.WebClientAH;
+using Cursor = System.Windows.Forms.Cursor;
+using Cursors = System.Windows.Forms.Cursors;
 
 namespace GardeVik.Tests
 {
@@ -87,12 +92,12 @@ namespace GardeVik.Tests
             Assert.Equal(xmlResults.SelectNodes("//Application[SecurityCheck/@info='WARNING']").Count, fixture.HKLMValue("ah_badapps"));
             Convert.ToDateTime(fixture.HKLMValue("ah_lastscan"));
 
-            // A cancelled scan stores its date only.
+            // A cancelled scan stores nothing.
             engineService.SetHKLMValue(@"SOFTWARE\GardeVik", "ah_lastscan", "");
             engineService.SetHKLMValue(@"SOFTWARE\GardeVik", "ah_seclevel", 0);
             fixture.Run(f => { f.StartScan(); f.Cancel(); return 0; });
             fixture.WaitForScan();
-            Convert.ToDateTime(fixture.HKLMValue("ah_lastscan"));
+            Assert.Equal("", fixture.HKLMValue("ah_lastscan"));
             Assert.Equal(0, fixture.HKLMValue("ah_seclevel"));
             Assert.True(fixture.Run(f => f.GetProgress()) < 100);
         }
@@ -119,8 +124,34 @@ namespace GardeVik.Tests
             Assert.False(fixture.Run(f => f.SetProxySettings(true, "proxy.local", "port", "user", "pwd")));
             Assert.True(fixture.Run(f => f.SetProxySettings(true, "proxy.local", "3128", "user", null)));
             Assert.Equal("1|proxy.local|3128|user|", fixture.Run(f => f.GetProxySettings()));
+            // The password is stored encrypted, and read back as typed by the page and the web client.
+            Assert.True(fixture.Run(f => f.SetProxySettings(true, "proxy.local", "3128", "user", "pwd")));
+            Assert.NotEqual("pwd", fixture.HKLMValue("proxy_pwd"));
+            Assert.Equal("1|proxy.local|3128|user|pwd", fixture.Run(f => f.GetProxySettings()));
+            Assert.Equal("pwd", ((NetworkCredential)new WebClientAH().Proxy.Credentials).Password);
+            // No host: the proxy is cleared.
+            WebClientAH webClient = new WebClientAH();
+            webClient.SetProxy("", 3128, "", "");
+            Assert.Null(webClient.Proxy);
             Assert.True(fixture.Run(f => f.SetProxySettings(false, "", "8080", "", "")));
             Assert.Equal("0||8080||", fixture.Run(f => f.GetProxySettings()));
+        }
+
+        [Fact]
+        public void RightEdgeResizesTheWidth()
+        {
+            // A press on the right edge, halfway down, takes the horizontal resize cursor.
+            FieldInfo mouseFilter = typeof(MainForm).GetField("mouseFilter", BindingFlags.NonPublic | BindingFlags.Instance);
+            MethodInfo mouseDown = mouseFilter.FieldType.GetMethod("MouseDown", BindingFlags.NonPublic | BindingFlags.Instance);
+            MethodInfo mouseUp = mouseFilter.FieldType.GetMethod("MouseUp", BindingFlags.NonPublic | BindingFlags.Instance);
+            Cursor cursor = fixture.Run(f =>
+            {
+                Cursor.Position = new Point(f.Location.X + f.Width - 2, f.Location.Y + f.Height / 2);
+                mouseDown.Invoke(mouseFilter.GetValue(f), null);
+                mouseUp.Invoke(mouseFilter.GetValue(f), null);
+                return f.Cursor;
+            });
+            Assert.Equal(Cursors.SizeWE, cursor);
         }
 
         [Fact]

@@ -131,6 +131,10 @@ namespace GardeVik
 
             XmlNodeList nodeApp = xmlDoc.GetElementsByTagName("config");
             XmlNode node = nodeApp.Item(0);
+            if (node == null)
+            {
+                return false;
+            }
 
             xmlAttribute = node.Attributes.GetNamedItem("version");
             if (xmlAttribute == null)
@@ -194,6 +198,7 @@ namespace GardeVik
             }
 
             strTemp = (string)rk.GetValue("ah_lastupdate", "");
+            rk.Close();
             if (strTemp != "")
             {
                 try

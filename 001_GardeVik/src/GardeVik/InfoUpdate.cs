@@ -60,6 +60,10 @@ namespace GardeVik
 
             XmlNodeList nodeApp = xmlDoc.GetElementsByTagName("info");
             XmlNode node = nodeApp.Item(0);
+            if (node == null)
+            {
+                return false;
+            }
 
             xmlAttribute = node.Attributes.GetNamedItem("id");
             if (xmlAttribute == null)

@@ -86,8 +86,13 @@ namespace GardeVik
         public MainForm()
         {
             // Created with initial ownership on the UI thread. Mutex ownership is tied to the
-            // thread, so ReleaseMutex must also run on the UI thread, as both exit paths do.
-            ahMutex = new Mutex(true, ahMutexName);
+            // thread, so ReleaseMutex must also run on the UI thread, as both exit paths do. A copy
+            // that does not get ownership finds another one running and exits, as Program does.
+            ahMutex = new Mutex(true, ahMutexName, out bool bMutexOwned);
+            if (!bMutexOwned)
+            {
+                Environment.Exit(0);
+            }
 
             /// Initialize main object
             InitializeComponent();
@@ -274,11 +279,17 @@ namespace GardeVik
             secLevel = 0;
             scanNumbers = 0;
             /// Create scan XML result
-            xmlScanResults.RemoveAll();
-            // The previous results are wiped at the start of each scan. GetResults always reflects
-            // only the latest run.
-            XmlElement xmlRoot = xmlScanResults.CreateElement("SecurityChecks");
-            xmlScanResults.AppendChild(xmlRoot);
+            XmlElement xmlRoot;
+            // The page reads the results on the UI thread (GetResults) while the scan writes them
+            // here, so both hold the document's lock.
+            lock (xmlScanResults)
+            {
+                xmlScanResults.RemoveAll();
+                // The previous results are wiped at the start of each scan. GetResults always reflects
+                // only the latest run.
+                xmlRoot = xmlScanResults.CreateElement("SecurityChecks");
+                xmlScanResults.AppendChild(xmlRoot);
+            }
             GardeVikSessionCheck selCheck;
             SecurityCheck scanCheck;
             XmlElement xmlChild;
@@ -313,60 +324,68 @@ namespace GardeVik
                 }
                 // A null result or an ERROR status adds nothing to the XML, but progress still
                 // advances.
-                if (!bWsceError)
+                lock (xmlScanResults)
                 {
-                    xmlChild = xmlScanResults.CreateElement("SecurityCheck");
-                    xmlChild.SetAttribute("name", scanCheck.checkName);
-                    xmlChild.SetAttribute("id", Convert.ToString(scanCheck.checkID));
-                    xmlChild.SetAttribute("result", scanCheck.checkGetResult);
-                    xmlChild.SetAttribute("msg", scanCheck.checkGetMsg);
-                    if (scanCheck.checkGetStatus == scanCheck.sERROR)
+                    if (!bWsceError)
                     {
-                        xmlChild.SetAttribute("info", "ERROR");
-                        selCheck.fixChecked = false;
-                    }
-                    if (scanCheck.checkGetStatus == scanCheck.sINFO)
-                    {
-                        xmlChild.SetAttribute("info", "INFORMATION");
-                        selCheck.fixChecked = false;
-                    }
-                    if (scanCheck.checkGetStatus == scanCheck.sWARN)
-                    {
-                        xmlChild.SetAttribute("info", "WARNING");
-                        selCheck.fixChecked = true;
-                        // badAppList holds each warned application name once, so its count is the
-                        // number of applications, not the number of warnings.
-                        if (badAppList.IndexOf(scanCheck.appName) == -1)
+                        xmlChild = xmlScanResults.CreateElement("SecurityCheck");
+                        xmlChild.SetAttribute("name", scanCheck.checkName);
+                        xmlChild.SetAttribute("id", Convert.ToString(scanCheck.checkID));
+                        xmlChild.SetAttribute("result", scanCheck.checkGetResult);
+                        xmlChild.SetAttribute("msg", scanCheck.checkGetMsg);
+                        if (scanCheck.checkGetStatus == scanCheck.sERROR)
                         {
-                            badAppList.Add(scanCheck.appName);
+                            xmlChild.SetAttribute("info", "ERROR");
+                            selCheck.fixChecked = false;
                         }
-                        // A warning that needs a manual update raises the level to 2, and 2 is
-                        // never lowered during the scan. Other warnings give 1 only while the
-                        // level is below 2.
-                        if ((scanCheck.updateManual == true))
+                        if (scanCheck.checkGetStatus == scanCheck.sINFO)
                         {
-                            secLevel = 2;
+                            xmlChild.SetAttribute("info", "INFORMATION");
+                            selCheck.fixChecked = false;
                         }
-                        else if (secLevel != 2)
+                        if (scanCheck.checkGetStatus == scanCheck.sWARN)
                         {
-                            secLevel = 1;
-                        }                        
-                    }
-                    nodeList = xmlRoot.GetElementsByTagName("Application");
-                    foreach (XmlElement xmlIndex in nodeList)
-                    {
-                        if (xmlIndex.GetAttribute("id") == Convert.ToString(scanCheck.appID))
-                        {
-                            bFoundApp = true;
-                            if (xmlIndex.FirstChild != null)
+                            xmlChild.SetAttribute("info", "WARNING");
+                            selCheck.fixChecked = true;
+                            // badAppList holds each warned application name once, so its count is the
+                            // number of applications, not the number of warnings.
+                            if (badAppList.IndexOf(scanCheck.appName) == -1)
                             {
-                                // Warnings are put in front of an application's other results so
-                                // they come first in the page. All other results are appended in
-                                // check order.
-                                if (xmlChild.GetAttribute("info") == "WARNING")
+                                badAppList.Add(scanCheck.appName);
+                            }
+                            // A warning that needs a manual update raises the level to 2, and 2 is
+                            // never lowered during the scan. Other warnings give 1 only while the
+                            // level is below 2.
+                            if ((scanCheck.updateManual == true))
+                            {
+                                secLevel = 2;
+                            }
+                            else if (secLevel != 2)
+                            {
+                                secLevel = 1;
+                            }                        
+                        }
+                        nodeList = xmlRoot.GetElementsByTagName("Application");
+                        foreach (XmlElement xmlIndex in nodeList)
+                        {
+                            if (xmlIndex.GetAttribute("id") == Convert.ToString(scanCheck.appID))
+                            {
+                                bFoundApp = true;
+                                if (xmlIndex.FirstChild != null)
                                 {
-                                    xmlIndex.InsertBefore(xmlChild, xmlIndex.FirstChild);
-                                    break;
+                                    // Warnings are put in front of an application's other results so
+                                    // they come first in the page. All other results are appended in
+                                    // check order.
+                                    if (xmlChild.GetAttribute("info") == "WARNING")
+                                    {
+                                        xmlIndex.InsertBefore(xmlChild, xmlIndex.FirstChild);
+                                        break;
+                                    }
+                                    else
+                                    {
+                                        xmlIndex.AppendChild(xmlChild);
+                                        break;
+                                    }
                                 }
                                 else
                                 {
@@ -374,22 +393,17 @@ namespace GardeVik
                                     break;
                                 }
                             }
-                            else
-                            {
-                                xmlIndex.AppendChild(xmlChild);
-                                break;
-                            }
+                        }                    
+                        // The first result for an appID creates its Application element, which takes
+                        // that check's appName.
+                        if (!bFoundApp)
+                        {
+                            xmlNew = xmlScanResults.CreateElement("Application");
+                            xmlNew.SetAttribute("name", scanCheck.appName);
+                            xmlNew.SetAttribute("id", Convert.ToString(scanCheck.appID));
+                            xmlNew.AppendChild(xmlChild);
+                            xmlRoot.AppendChild(xmlNew);
                         }
-                    }                    
-                    // The first result for an appID creates its Application element, which takes
-                    // that check's appName.
-                    if (!bFoundApp)
-                    {
-                        xmlNew = xmlScanResults.CreateElement("Application");
-                        xmlNew.SetAttribute("name", scanCheck.appName);
-                        xmlNew.SetAttribute("id", Convert.ToString(scanCheck.appID));
-                        xmlNew.AppendChild(xmlChild);
-                        xmlRoot.AppendChild(xmlNew);
                     }
                 }
                 bFoundApp = false;
@@ -432,6 +446,7 @@ namespace GardeVik
             if (iTodo == 1)
             {
                 Scan(bgWorker);
+                bgArg.Cancel = bgWorker.CancellationPending;
             }
         }
 
@@ -488,10 +503,9 @@ namespace GardeVik
                 /// Update Windows registry
                 if (!bScanCancelled)
                 {
-                    // DoWork never sets e.Cancel, so a cancelled scan still arrives in this
-                    // branch. bScanCancelled is what keeps its partial counts out of the registry,
-                    // and bFullScan does the same when a detected application was left out of the
-                    // scan.
+                    // A Cancel that comes after DoWork has ended still arrives in this branch.
+                    // bScanCancelled keeps its counts out of the registry, and bFullScan does the
+                    // same when a detected application was left out of the scan.
                     if (bFullScan)
                     {
                         SetSecurityLevel();
@@ -720,43 +734,46 @@ namespace GardeVik
             // Only type 1 is supported. Any other type returns "".
             string strResult = "";
             /// Get scan results
-            if (iType == 1)
+            lock (xmlScanResults)
             {
-                XmlNodeList listResult = xmlScanResults.GetElementsByTagName("SecurityChecks");
-                XmlElement xmlCheckResult;
-                XmlElement xmlResult;
-                bool bAppChecked;
-                string appID;
-                string checkID;
-                bool bScanStatus;
-                /// Check fix status
-                if (listResult.Count > 0)
+                if (iType == 1)
                 {
-                    XmlNodeList childResult = listResult[0].ChildNodes;
-                    foreach (XmlElement xmlResultApp in childResult)
-                    {                    
-                        bAppChecked = false;                    
-                        appID = xmlResultApp.GetAttribute("id");
-                        XmlNodeList childResultCheck = xmlResultApp.ChildNodes;
-                        foreach (XmlElement xmlResultCheck in xmlResultApp)
-                        {
-                            checkID = xmlResultCheck.GetAttribute("id");
-                            // Re-reads the fix status for every check on each call, so checked
-                            // attributes in the stored scan XML always follow the session. The ids
-                            // parsed here are the integers written by Scan.
-                            bScanStatus = checkSession.GetFixStatus(int.Parse(appID), int.Parse(checkID));
-                            xmlResultCheck.SetAttribute("checked", Convert.ToString(bScanStatus));
-                            if (bScanStatus)
+                    XmlNodeList listResult = xmlScanResults.GetElementsByTagName("SecurityChecks");
+                    XmlElement xmlCheckResult;
+                    XmlElement xmlResult;
+                    bool bAppChecked;
+                    string appID;
+                    string checkID;
+                    bool bScanStatus;
+                    /// Check fix status
+                    if (listResult.Count > 0)
+                    {
+                        XmlNodeList childResult = listResult[0].ChildNodes;
+                        foreach (XmlElement xmlResultApp in childResult)
+                        {                    
+                            bAppChecked = false;                    
+                            appID = xmlResultApp.GetAttribute("id");
+                            XmlNodeList childResultCheck = xmlResultApp.ChildNodes;
+                            foreach (XmlElement xmlResultCheck in xmlResultApp)
                             {
-                                bAppChecked = true;
-                            }
-                        }                    
-                        // An application counts as checked if at least one of its checks is.
-                        xmlResultApp.SetAttribute("checked", Convert.ToString(bAppChecked));
+                                checkID = xmlResultCheck.GetAttribute("id");
+                                // Re-reads the fix status for every check on each call, so checked
+                                // attributes in the stored scan XML always follow the session. The ids
+                                // parsed here are the integers written by Scan.
+                                bScanStatus = checkSession.GetFixStatus(int.Parse(appID), int.Parse(checkID));
+                                xmlResultCheck.SetAttribute("checked", Convert.ToString(bScanStatus));
+                                if (bScanStatus)
+                                {
+                                    bAppChecked = true;
+                                }
+                            }                    
+                            // An application counts as checked if at least one of its checks is.
+                            xmlResultApp.SetAttribute("checked", Convert.ToString(bAppChecked));
+                        }
                     }
-                }
-                strResult = xmlScanResults.OuterXml;
-            }            
+                    strResult = xmlScanResults.OuterXml;
+                }            
+            }
             return strResult;
         }
 
@@ -850,11 +867,11 @@ namespace GardeVik
             int iPort = 0;
             try
             {
-                // Non-numeric text ends here. A null port converts to 0 and fails the range check
-                // below.
+                // Non-numeric text and numbers beyond Int32 end here. A null port converts to 0 and
+                // fails the range check below.
                 iPort = Convert.ToInt32(strPort);
             }
-            catch (FormatException)
+            catch (Exception ex) when (ex is FormatException || ex is OverflowException)
             {
                 DisplayInfo("SETTINGS_PROXY_ERROR_2");
                 return false;
@@ -884,7 +901,7 @@ namespace GardeVik
                 ahApps.SetHKLMValue(@"SOFTWARE\GardeVik", "proxy_add", strAddress);
                 ahApps.SetHKLMValue(@"SOFTWARE\GardeVik", "proxy_port", iPort);
                 ahApps.SetHKLMValue(@"SOFTWARE\GardeVik", "proxy_user", strUsername);
-                ahApps.SetHKLMValue(@"SOFTWARE\GardeVik", "proxy_pwd", strPassword);
+                ahApps.SetHKLMValue(@"SOFTWARE\GardeVik", "proxy_pwd", WebClientAH.ProtectPassword(strPassword));
                 if (bEnabled)
                 {
                     ahApps.SetHKLMValue(@"SOFTWARE\GardeVik", "proxy_enabled", 1);
@@ -921,7 +938,7 @@ namespace GardeVik
             strSettings += (string)tmpKey.GetValue("proxy_add", "") + "|";
             strSettings += Convert.ToString((int)tmpKey.GetValue("proxy_port", 8080)) + "|";
             strSettings += (string)tmpKey.GetValue("proxy_user", "") + "|";
-            strSettings += (string)tmpKey.GetValue("proxy_pwd", "");
+            strSettings += WebClientAH.UnprotectPassword((string)tmpKey.GetValue("proxy_pwd", ""));
             return strSettings;
         }
 
@@ -1023,9 +1040,8 @@ namespace GardeVik
 
         private void webBrowserAH_DocumentCompleted(object sender, WebBrowserDocumentCompletedEventArgs e)
         {
-            // Mouse handlers are attached to the first loaded document only, so they are not added
-            // twice.
-            if (webBrowserAH.Document != null && !htmlDocLoaded)
+            // Each navigation gives a new document, which gets the mouse handlers once.
+            if (webBrowserAH.Document != null && webBrowserAH.Document != htmlDoc)
             {
                 htmlDoc = webBrowserAH.Document;
                 htmlDoc.MouseDown += new HtmlElementEventHandler(htmlDoc_MouseDown);
@@ -1235,10 +1251,16 @@ namespace GardeVik
             strOSInfo = OSInfo.VersionString;
             // On a single machine the query returns one row. If there are several, the last one
             // wins.
-            ManagementObjectSearcher searchCompSystem = new ManagementObjectSearcher("SELECT * FROM Win32_ComputerSystem");
-            foreach (ManagementObject mngtComputer in searchCompSystem.Get())
+            using (ManagementObjectSearcher searchCompSystem = new ManagementObjectSearcher("SELECT * FROM Win32_ComputerSystem"))
+            using (ManagementObjectCollection listComputer = searchCompSystem.Get())
             {
-                strMemory = mngtComputer["TotalPhysicalMemory"].ToString();
+                foreach (ManagementObject mngtComputer in listComputer)
+                {
+                    using (mngtComputer)
+                    {
+                        strMemory = mngtComputer["TotalPhysicalMemory"].ToString();
+                    }
+                }
             }
             // Bytes to GB, e.g. 8589934592 gives 8. Below 1 GB the value is shown in MB instead,
             // e.g. 536870912 gives 512 MB.
@@ -1492,6 +1514,7 @@ namespace GardeVik
                 return strLastScan;
             }
             strLastScan = (string)tmpKey.GetValue("ah_lastscan", "");
+            tmpKey.Close();
             return strLastScan;
         }
 

@@ -63,7 +63,7 @@ namespace GardeVik
         {
             // Edge zones are 5 pixels wide in screen coordinates; a form at X=100 with Width=400
             // treats any pointer X above 495 as its right edge.
-            bool rightBottomCorner = Cursor.Position.X > AHMainForm.Location.X + AHMainForm.Width - 5 && Cursor.Position.Y > AHMainForm.Location.Y + AHMainForm.Height - 5;
+            bool rightBottomCorner = Cursor.Position.X > AHMainForm.Location.X + AHMainForm.Width - 5;
             bool bottomCorner = Cursor.Position.Y > AHMainForm.Location.Y + AHMainForm.Height - 5;
             bool leftRightCorner = Cursor.Position.X < AHMainForm.Location.X + 5;
             bool upRightCorner = Cursor.Position.Y < AHMainForm.Location.Y + 5;
@@ -112,7 +112,7 @@ namespace GardeVik
         //-----------------------------------------------------------------------
         private void MouseDown()
         {
-            bool rightBottomCorner = Cursor.Position.X > AHMainForm.Location.X + AHMainForm.Width - 5 && Cursor.Position.Y > AHMainForm.Location.Y + AHMainForm.Height - 5;
+            bool rightBottomCorner = Cursor.Position.X > AHMainForm.Location.X + AHMainForm.Width - 5;
             bool bottomCorner = Cursor.Position.Y > AHMainForm.Location.Y + AHMainForm.Height - 5;
             bool leftRightCorner = Cursor.Position.X < AHMainForm.Location.X + 5;
             bool upRightCorner = Cursor.Position.Y < AHMainForm.Location.Y + 5;

@@ -3,6 +3,7 @@ using System.Net;
 using Microsoft.Win32;
 using System.Text;
 using System.IO;
+using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Net.Security;
 
@@ -43,17 +44,20 @@ namespace GardeVik
 
             // The casts expect proxy_enabled and proxy_port as DWORD values and the other entries
             // as strings; any other stored type throws InvalidCastException.
-            proxyEnabled = (int)regKey.GetValue("proxy_enabled", 0);
-            if (proxyEnabled == 0) return false;
+            using (regKey)
+            {
+                proxyEnabled = (int)regKey.GetValue("proxy_enabled", 0);
+                if (proxyEnabled == 0) return false;
 
-            proxyHost = (string)regKey.GetValue("proxy_add", "");
-            if (proxyHost == "") return false;
+                proxyHost = (string)regKey.GetValue("proxy_add", "");
+                if (proxyHost == "") return false;
 
-            proxyPort = (int)regKey.GetValue("proxy_port", 0);
-            if (proxyPort == 0) return false;
+                proxyPort = (int)regKey.GetValue("proxy_port", 0);
+                if (proxyPort == 0) return false;
 
-            proxyUserName = (string)regKey.GetValue("proxy_user", "");
-            proxyUserPwd = (string)regKey.GetValue("proxy_pwd", "");
+                proxyUserName = (string)regKey.GetValue("proxy_user", "");
+                proxyUserPwd = UnprotectPassword((string)regKey.GetValue("proxy_pwd", ""));
+            }
 
             proxyUri = String.Format("{0}:{1}", proxyHost, proxyPort);
 
@@ -73,10 +77,38 @@ namespace GardeVik
             {
                 proxyUri = String.Format("{0}:{1}", hostName, portNum);
             }
+            else
+            {
+                // No host or no port: requests go direct, as in CheckProxy.
+                Proxy = null;
+                return;
+            }
             Proxy = new WebProxy(proxyUri);
 
             if (userName != "")
                 Proxy.Credentials = new NetworkCredential(userName, userPwd);
+        }
+        //-----------------------------------------------------------------------
+        // The proxy password is stored encrypted for the current user (DPAPI), so other local
+        // users cannot read it from the machine-wide key. Empty stays empty, and a value stored
+        // in plain text before is read as it is.
+        public static string ProtectPassword(string userPwd)
+        {
+            if (userPwd == "") return "";
+            return Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(userPwd), null, DataProtectionScope.CurrentUser));
+        }
+        //-----------------------------------------------------------------------
+        public static string UnprotectPassword(string storedPwd)
+        {
+            if (storedPwd == "") return "";
+            try
+            {
+                return Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(storedPwd), null, DataProtectionScope.CurrentUser));
+            }
+            catch (Exception ex) when (ex is FormatException || ex is CryptographicException)
+            {
+                return storedPwd;
+            }
         }
         //-----------------------------------------------------------------------
         public void UnsetProxy()
@@ -140,8 +172,7 @@ namespace GardeVik
             {
                 // если путь к сохраняемому файлу не указан - возвращается
                 // содержимое полученной страницы
-                for (int i = 0; i < data.Length; i++)
-                    sb.Append((char)data[i]);
+                sb.Append(Encoding.UTF8.GetString(data));
 
                 res = sb.ToString();
             }
@@ -152,9 +183,10 @@ namespace GardeVik
                 {
                     // FileMode.Create overwrites an existing file; when saving to disk the method
                     // returns an empty string.
-                    FileStream fs = new FileStream(filePath, FileMode.Create, FileAccess.Write);
-                    fs.Write(data, 0x00, data.Length);
-                    fs.Close();
+                    using (FileStream fs = new FileStream(filePath, FileMode.Create, FileAccess.Write))
+                    {
+                        fs.Write(data, 0x00, data.Length);
+                    }
                 }
                 catch (Exception)
                 {
