@@ -178,6 +178,7 @@ namespace GardeVik
 				if (embeddedKey != null)
 				{
 					regValue = System.Convert.ToString(embeddedKey.GetValue("Path"));
+					embeddedKey.Close();
 					string exVer = GetVersionFromPath(regValue+@"Reader\AcroRd32.exe",0);
 					
 					if (exVer == "")
@@ -188,6 +189,7 @@ namespace GardeVik
 							continue;
 						}
 						regValue = System.Convert.ToString(embeddedKey.GetValue(""));
+						embeddedKey.Close();
 						exVer = GetVersionFromPath(regValue+@"\AcroRd32.exe",0);
 					}
 
@@ -198,6 +200,7 @@ namespace GardeVik
 					bFound = true;
 				}
 			}
+			appKey.Close();
 			return bFound;
 		}
 
@@ -332,6 +335,7 @@ namespace GardeVik
 			{
 				regValue = System.Convert.ToString(appKey.GetValue("iCheck"));
 			}
+			appKey.Close();
 			if (regValue == "")
 			{
 				item.checkGetStatus = item.sERROR;
@@ -373,11 +377,9 @@ namespace GardeVik
 			RegistryKey appKey = OpenSubKey(@"SOFTWARE\Adobe\Adobe ARM\1.0\ARM\");
 			if (appKey == null)
 			{
-				// Failure is recorded in the Get fields, not the Set fields, even though this is a
-				// fix.
-				item.checkGetStatus = item.sERROR;
-				item.checkGetMsg = string.Format(resManager.GetString("GenericNotFound"), item.checkName);
-				item.checkGetResult = string.Format(resManager.GetString("GenericErrorMsg"), item.checkName, "9");
+				item.checkSetStatus = item.sERROR;
+				item.checkSetMsg = string.Format(resManager.GetString("GenericNotFound"), item.checkName);
+				item.checkSetResult = string.Format(resManager.GetString("GenericErrorMsg"), item.checkName, "9");
 				return;
 			}
 
@@ -385,6 +387,7 @@ namespace GardeVik
 			// setting.
 			appKey.SetValue("iCheck", regValue);
 			appKey.SetValue("iCheckReader", regValue);
+			appKey.Close();
 
 			if (bBackup)
 			{

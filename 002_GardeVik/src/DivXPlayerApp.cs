@@ -237,6 +237,7 @@ namespace GardeVik
 
             // Path
             strPath = System.Convert.ToString(key.GetValue("InstallDir"));
+            key.Close();
             // The file name is appended to InstallDir with a single backslash. InstallDir is
             // expected to have no trailing separator.
             sVer = GetVersionFromPath(strPath + "\\" + sProg, 0);

@@ -138,6 +138,14 @@ namespace GardeVik
                             }
                         }
 
+                        // A major version that neither reference covers, e.g. 9.0.1, is measured
+                        // against the second one.
+                        if (appVer.Substring(0,1) != strVer.Substring(0,1) && appVer.Substring(0,1) != strVer2.Substring(0,1) && !CheckBestVer(appVer, strVer2))
+                        {
+                            bUpdate = true;
+                            strTestVer = strVer2;
+                        }
+
                         if (bUpdate)
                         {
                             secCheck.checkGetStatus = secCheck.sWARN;
@@ -222,10 +230,15 @@ namespace GardeVik
         {
             // C:\Documents and Settings\user\Application Data\Mozilla\Firefox\Profiles\nvcwxvvo.default
             string dirPath = "";
-            // Only the first profile folder whose name contains "default" is used. With none, the
-            // empty path is returned, and ReadFile is expected to yield empty content for it.
+            // Only the first profile folder whose name contains "default" is used. With none, or
+            // no Profiles folder, the empty path is returned, and ReadFile yields empty content
+            // for it.
             string prefPath = usrEnv.strAppData + "\\Mozilla\\Firefox\\Profiles";
             DirectoryInfo fPath = new DirectoryInfo(prefPath);
+            if (!fPath.Exists)
+            {
+                return dirPath;
+            }
             DirectoryInfo[] subPath = fPath.GetDirectories();
             foreach (DirectoryInfo item in subPath)
             {
@@ -316,11 +329,21 @@ namespace GardeVik
             // comment before any user_pref line.
             if (index1 > 0)
             {
+                // Restoring a backup that recorded the pref line as present: the line stays.
+                if (!bDefValue)
+                {
+                    item.checkSetStatus = item.sRESTORED;
+                    item.checkSetMsg = "";
+                    return;
+                }
                 strValue = prefFile.Substring(index1);
-                // Removes the whole line including its "\n". If no newline follows, index2 is -1,
-                // so Substring(0, 0) yields an empty string and nothing is removed.
+                // Removes the whole line including its "\n". If no newline follows, the line runs
+                // to the end of the file and is removed whole.
                 index2 = strValue.IndexOf("\n");
-                strValue = strValue.Substring(0, index2+1);
+                if (index2 > -1)
+                {
+                    strValue = strValue.Substring(0, index2+1);
+                }
                 prefFile = prefFile.Replace(strValue, "");
 
                 if (WriteFile(prefName, prefFile))

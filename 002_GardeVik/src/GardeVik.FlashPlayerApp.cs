@@ -184,6 +184,7 @@ namespace GardeVik
 
             // Reads the key's default (unnamed) value. A missing value converts to "".
             s = Convert.ToString(regKey.GetValue(""));
+            regKey.Close();
 
             return(s);
         }

@@ -143,8 +143,8 @@ namespace GardeVik
                     {
                         RegistryKey hkcuClassUser, regKey;
 
-                        hkcuClassUser = Registry.Users.OpenSubKey(usrEnv.strSID);
-                        regKey = hkcuClassUser.OpenSubKey(@"SOFTWARE\JavaSoft\Java Update\Policy\", true);
+                        hkcuClassUser = Registry.Users.OpenSubKey(usrEnv.strSID, true);
+                        regKey = hkcuClassUser.CreateSubKey(@"SOFTWARE\JavaSoft\Java Update\Policy\");
 
                         if (bBackup)
                         {
@@ -176,8 +176,8 @@ namespace GardeVik
                         if (bBackup) secCheck.backupValue = secCheck.BackupRegType(appData2); // "SZ" Faz backup ao SZ/DWORD
                         
                         // Only exactly 127 is accepted as the good frequency. Any other stored
-                        // number reports a warning, and repair writes 127 back.
-                        if (Convert.ToInt32(appData2) == 127) // Frequency Enabled
+                        // number, or none, reports a warning, and repair writes 127 back.
+                        if (appData2 == "127") // Frequency Enabled
                         {
                             secCheck.checkGetStatus = secCheck.sINFO;
                             secCheck.checkGetMsg = string.Format(GardeVikService.resManager.GetString("GenericUpdateFrequencyOk"), secCheck.appName);
@@ -217,7 +217,7 @@ namespace GardeVik
                         }
 
                         // Frequência em Local Machine
-                        RegistryKey objRegKey = OpenSubKey(@"SOFTWARE\JavaSoft\Java Update\Policy\");
+                        RegistryKey objRegKey = OpenSubKey(@"SOFTWARE\JavaSoft\Java Update\Policy\") ?? Registry.LocalMachine.CreateSubKey(@"SOFTWARE\JavaSoft\Java Update\Policy\");
                         objRegKey.SetValue("Frequency", freq);
 
                         if (bBackup)
@@ -268,10 +268,7 @@ namespace GardeVik
                         } else 
                         { 
                             int i = strData.IndexOf("deployment.security.askgrantdialog.notinca=");
-                            // Only a match past the start of the file counts as present. A key on
-                            // the very first line (index 0) takes the "absent" branch and reports
-                            // enabled.
-                            if (i > 0)
+                            if (i > -1)
                             {
                                 string strTemporaria = strData.Substring(i);
                                 // 43 is the length of
@@ -315,13 +312,13 @@ namespace GardeVik
                             int i = strData.IndexOf("deployment.security.askgrantdialog.notinca=");
                             int x = 0;
                             string strTemporaria = "";
-                            if (i > 0) {
+                            if (i > -1) {
                                 strTemporaria = strData.Substring(i);
                                 x = strTemporaria.IndexOf("\n");
                                 // Cuts the property down to its own line, including the trailing
-                                // "\n", so that Replace swaps or removes the whole line and leaves
-                                // no leftover line break.
-                                strTemporaria = strTemporaria.Substring(0,x+1);
+                                // "\n" (a last line without one stays whole), so that Replace swaps
+                                // or removes the whole line and leaves no leftover line break.
+                                if (x > -1) strTemporaria = strTemporaria.Substring(0,x+1);
                                 if (booBackup) { // Restore
                                     // The backup held True, meaning the key was absent or not
                                     // false before. Removing the line returns the file to that
@@ -336,8 +333,6 @@ namespace GardeVik
                                         secCheck.checkSetStatus = secCheck.sNOTFIXED;
                                         secCheck.checkSetMsg = string.Format(GardeVikService.resManager.GetString("JavaPropertyEnabled"), strPropName);
                                     }
-                                    secCheck.checkSetStatus = secCheck.sRESTORED;
-                                    secCheck.checkSetMsg = "";
                                     break;
                                 }
                                 // Rewrites the line only when the value is not already false. This
@@ -358,8 +353,7 @@ namespace GardeVik
                             }
                             else
                             {
-                                // The key is missing or sits at index 0, so the line is appended
-                                // at the end. CRLF matches the line ending used by the replacement
+                                // The key is missing, so the line is appended at the end. CRLF matches the line ending used by the replacement
                                 // above.
                                 strData += "deployment.security.askgrantdialog.notinca=false\r\n";
                                 if (WriteFile(strDeploymentFile,strData)) {
@@ -371,7 +365,7 @@ namespace GardeVik
                                 }
                             }
                             
-                            if (bBackup) {
+                            if (bBackup && secCheck.checkSetStatus != secCheck.sNOTFIXED) {
                                 secCheck.checkSetStatus = secCheck.sRESTORED;
                                 secCheck.checkSetMsg = "";
                             }
@@ -404,7 +398,7 @@ namespace GardeVik
                         else
                         {
                             int i = strData.IndexOf("deployment.security.jsse.hostmismatch.warning=");
-                            if (i > 0)
+                            if (i > -1)
                             {
                                 string strTemporaria = strData.Substring(i);
                                 // 46 is the length of
@@ -451,11 +445,11 @@ namespace GardeVik
                             int i = strData.IndexOf("deployment.security.jsse.hostmismatch.warning=");
                             int x = 0;
                             string strTemporaria = "";
-                            if (i > 0)
+                            if (i > -1)
                             {
                                 strTemporaria = strData.Substring(i);
                                 x = strTemporaria.IndexOf("\n");
-                                strTemporaria = strTemporaria.Substring(0,x+1);
+                                if (x > -1) strTemporaria = strTemporaria.Substring(0,x+1);
                                 // Restore only applies when the saved state was false. It writes
                                 // the false line back in place of whatever line is currently in
                                 // the file.
@@ -470,8 +464,6 @@ namespace GardeVik
                                         secCheck.checkSetStatus = secCheck.sNOTFIXED;
                                         secCheck.checkSetMsg = string.Format(GardeVikService.resManager.GetString("JavaPropertyDisabled"), strPropName);
                                     }
-                                    secCheck.checkSetStatus = secCheck.sRESTORED;
-                                    secCheck.checkSetMsg = "";
                                     break;
                                 }
                                 if (strTemporaria[46] == 'f') {
@@ -495,8 +487,7 @@ namespace GardeVik
                             }
 
                             // When the backup was False, the false line is appended after any
-                            // earlier handling. The status is reported as restored whether or not
-                            // the write succeeded.
+                            // earlier handling.
                             if (!booBackup) {
                                 strData += "deployment.security.jsse.hostmismatch.warning=false\r\n";
                                 if (WriteFile(strDeploymentFile,strData)) {
@@ -506,11 +497,9 @@ namespace GardeVik
                                     secCheck.checkSetStatus = secCheck.sNOTFIXED;
                                     secCheck.checkSetMsg = string.Format(GardeVikService.resManager.GetString("JavaPropertyDisabled"), strPropName);
                                 }
-                                secCheck.checkSetStatus = secCheck.sRESTORED;
-                                secCheck.checkSetMsg = "";
                             }
 
-                            if (bBackup) {
+                            if (bBackup && secCheck.checkSetStatus != secCheck.sNOTFIXED) {
                                 secCheck.checkSetStatus = secCheck.sRESTORED;
                                 secCheck.checkSetMsg = "";
                             }
@@ -543,7 +532,7 @@ namespace GardeVik
                         else
                         {
                             int i = strData.IndexOf("deployment.security.sandbox.awtwarningwindow=");
-                            if (i > 0)
+                            if (i > -1)
                             {
                                 string strTemporaria = strData.Substring(i);
                                 // 45 is the length of
@@ -587,11 +576,11 @@ namespace GardeVik
                             int i = strData.IndexOf("deployment.security.sandbox.awtwarningwindow=");
                             int x = 0;
                             string strTemporaria = "";
-                            if (i > 0)
+                            if (i > -1)
                             {
                                 strTemporaria = strData.Substring(i);
                                 x = strTemporaria.IndexOf("\n");
-                                strTemporaria = strTemporaria.Substring(0,x+1);
+                                if (x > -1) strTemporaria = strTemporaria.Substring(0,x+1);
                                 if (!booBackup) { // Restore
                                     strData = strData.Replace(strTemporaria, "deployment.security.sandbox.awtwarningwindow=false\r\n"); 
                                     if (WriteFile(strDeploymentFile, strData)) {
@@ -603,8 +592,6 @@ namespace GardeVik
                                         secCheck.checkSetStatus = secCheck.sNOTFIXED;
                                         secCheck.checkSetMsg = string.Format(GardeVikService.resManager.GetString("JavaPropertyDisabled"), strPropName);
                                     }
-                                    secCheck.checkSetStatus = secCheck.sRESTORED;
-                                    secCheck.checkSetMsg = "";
                                     break;
                                 }
                                 if (strTemporaria[45] == 'f') {
@@ -627,10 +614,10 @@ namespace GardeVik
                                 secCheck.checkSetMsg = string.Format(GardeVikService.resManager.GetString("JavaPropertyEnabled"), strPropName);
                             }
 
-                            // When the backup was False, the property line is replaced with the
-                            // false value. strTemporaria is empty if the key was not found above.
+                            // When the backup was False and the key was not found above, the
+                            // false line is appended.
                             if (!booBackup) {
-                                strData = strData.Replace(strTemporaria, "deployment.security.sandbox.awtwarningwindow=false\r\n");
+                                strData += "deployment.security.sandbox.awtwarningwindow=false\r\n";
                                 if (WriteFile(strDeploymentFile,strData)) {
                                     secCheck.checkSetStatus = secCheck.sRESTORED;
                                     secCheck.checkSetMsg = "";
@@ -638,11 +625,9 @@ namespace GardeVik
                                     secCheck.checkSetStatus = secCheck.sNOTFIXED;
                                     secCheck.checkSetMsg = string.Format(GardeVikService.resManager.GetString("JavaPropertyDisabled"), strPropName);
                                 }
-                                secCheck.checkSetStatus = secCheck.sRESTORED;
-                                secCheck.checkSetMsg = "";
                             }
 
-                            if (bBackup) {
+                            if (bBackup && secCheck.checkSetStatus != secCheck.sNOTFIXED) {
                                 secCheck.checkSetStatus = secCheck.sRESTORED;
                                 secCheck.checkSetMsg = "";
                             }
@@ -731,7 +716,7 @@ namespace GardeVik
                 RegistryKey hkcuClassUser;
 
                 hkcuClassUser = Registry.Users.OpenSubKey(usrEnv.strSID);
-                regKey = hkcuClassUser.OpenSubKey(@"SOFTWARE\JavaSoft\Java Update\Policy\");
+                regKey = hkcuClassUser?.OpenSubKey(@"SOFTWARE\JavaSoft\Java Update\Policy\");
             }
 
             // A missing Policy key marks the check as an error and returns "". The caller still

@@ -292,6 +292,7 @@ namespace GardeVik
             if (mlKey == null) { return false; }
 
             appIEVer = System.Convert.ToString(mlKey.GetValue("Version"));
+            mlKey.Close();
             if (appIEVer == "")
             {
                 // Plug-in not detected

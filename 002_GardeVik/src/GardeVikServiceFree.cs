@@ -203,11 +203,11 @@ namespace GardeVik {
             //
             for (int i = 0; i < (arrValueA.Count); i++) {
                 // Non-digit characters are dropped from each segment. A segment with no digits
-                // leaves an empty string, and int.Parse throws on it.
+                // leaves an empty string, which counts as 0.
                 tmpV1 = System.Text.RegularExpressions.Regex.Replace(arrValueA[i], @"[\D]", "");
                 tmpV2 = System.Text.RegularExpressions.Regex.Replace(arrValueB[i], @"[\D]", "");
-                tmpValueA = int.Parse(tmpV1);
-                tmpValueB = int.Parse(tmpV2);
+                int.TryParse(tmpV1, out tmpValueA);
+                int.TryParse(tmpV2, out tmpValueB);
                 if (tmpValueA > tmpValueB) {
                     return true;
                 }
@@ -233,9 +233,12 @@ namespace GardeVik {
             if (rKey == null) { rKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(strKey, true); }
             if (rKey == null) {
                 // The last fallback is the user's hive under HKEY_USERS\SID, since a service does
-                // not run as that user.
+                // not run as that user. A user whose hive is not loaded has no such key.
                 Microsoft.Win32.RegistryKey rKeyU = Microsoft.Win32.Registry.Users.OpenSubKey(usrEnv.strSID);
-                rKey = rKeyU.OpenSubKey(strKey, true);
+                if (rKeyU != null) {
+                    rKey = rKeyU.OpenSubKey(strKey, true);
+                    rKeyU.Close();
+                }
             }
             return rKey;
         }
@@ -285,6 +288,7 @@ namespace GardeVik {
             if (rKeySUB == null) { return appVersion; }
             // The default value of InprocServer32 holds the path of the COM server DLL.
             appVersion = GetVersionFromPath(System.Convert.ToString(rKeySUB.GetValue("")),0);
+            rKeySUB.Close();
             //
             return appVersion;
         }
@@ -295,7 +299,7 @@ namespace GardeVik {
             if (File.Exists(sVer)) {
                 System.Diagnostics.FileVersionInfo myFileVersionInfo = System.Diagnostics.FileVersionInfo.GetVersionInfo(sVer);
                 switch (iType) {
-                    case 0: appVersion = myFileVersionInfo.FileVersion; break;
+                    case 0: appVersion = myFileVersionInfo.FileVersion ?? ""; break;
                     // Product and file versions are joined into a single dotted string, which
                     // CheckBestVer then compares segment by segment.
                     case 1: appVersion = myFileVersionInfo.ProductVersion+"."+myFileVersionInfo.FileVersion; break;
@@ -313,6 +317,7 @@ namespace GardeVik {
             // A missing Path value or a missing file both give an empty version, which counts as
             // not found.
             appMFVer = this.GetVersionFromPath(System.Convert.ToString(rKeySUB.GetValue("Path", "")), 0);
+            rKeySUB.Close();
             //
             if (appMFVer != "") { bFound = true; }
             return bFound;

@@ -201,7 +201,9 @@ namespace GardeVik
 
             try
             {
-                ahMutex = new Mutex(true, "Global\\GardeVikServiceFree_Lock");
+                // Its existence tells the client that the engine runs. It is not owned, since
+                // OnStop runs on another thread than OnStart and closes it there.
+                ahMutex = new Mutex(false, "Global\\GardeVikServiceFree_Lock");
             }
             catch { }
         }
@@ -213,7 +215,11 @@ namespace GardeVik
                 serviceHost.Close();
                 serviceHost = null;
             }
-            ahMutex.ReleaseMutex();
+            if (ahMutex != null)
+            {
+                ahMutex.Close();
+                ahMutex = null;
+            }
         }
     }
 }

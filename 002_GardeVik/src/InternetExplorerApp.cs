@@ -175,6 +175,7 @@ namespace GardeVik
 			}
 
 			sieVer = System.Convert.ToString(appKey.GetValue("Version"));
+			appKey.Close();
 			maxVer = resManager.GetString("_InternetExplorerVersion_");
 			maxVer2 = resManager.GetString("_InternetExplorerVersion2_");
 
@@ -219,6 +220,7 @@ namespace GardeVik
 			// service's own profile.
 			RegistryKey zoneKeyBase = Registry.Users.OpenSubKey(usrEnv.strSID);
 			RegistryKey zoneKey = zoneKeyBase.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Internet Settings\Zones\3\");
+			zoneKeyBase.Close();
 
 			if (zoneKey == null)
 			{
@@ -240,6 +242,7 @@ namespace GardeVik
 
 			ArrayList ie = (ArrayList)ieSettings[item.checkID-2];
 			string regValue = System.Convert.ToString(zoneKey.GetValue(System.Convert.ToString(ie[1])));
+			zoneKey.Close();
 
 			// A missing value converts to "", which is reported as not found rather than treated
 			// as a setting.
@@ -292,6 +295,7 @@ namespace GardeVik
 			int regValue = 0;
 			RegistryKey zoneKeyBase = Registry.Users.OpenSubKey(usrEnv.strSID);
 			RegistryKey zoneKey = zoneKeyBase.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Internet Settings\Zones\3\", true);
+			zoneKeyBase.Close();
 
 			if (zoneKey == null)
 			{
@@ -321,6 +325,7 @@ namespace GardeVik
 
 			// Written as a DWORD because regValue is an int.
 			zoneKey.SetValue(System.Convert.ToString(ie[1]), regValue);
+			zoneKey.Close();
 
 			// The message describes the table's expected value even when a backup value was
 			// written.

@@ -305,6 +305,7 @@ namespace GardeVik
 
             RegistryKey regKeyUse = Registry.Users.OpenSubKey(usrEnv.strSID);
             RegistryKey regKey = regKeyUse.OpenSubKey("SOFTWARE\\Microsoft\\MediaPlayer\\Preferences\\", true);
+            regKeyUse.Close();
 
             if (regKey == null)
             {
@@ -316,6 +317,7 @@ namespace GardeVik
             }
 
             regKey.SetValue("UpgradeCheckFrequency", updValue);
+            regKey.Close();
 
             if (bBackup)
             {
@@ -342,6 +344,7 @@ namespace GardeVik
 
             RegistryKey regKeyUse = Registry.Users.OpenSubKey(usrEnv.strSID);
             regKey = regKeyUse.OpenSubKey("SOFTWARE\\Microsoft\\MediaPlayer\\Preferences\\");
+            regKeyUse.Close();
 
             if (regKey == null)
             {
@@ -354,6 +357,7 @@ namespace GardeVik
             }
             catch (System.IO.IOException)
             {
+                regKey.Close();
                 return "0";
             }
 
@@ -371,6 +375,7 @@ namespace GardeVik
                     sRegResult = Convert.ToString(regKey.GetValue(sKey));
                     break;
             }
+            regKey.Close();
 
             return sRegResult;
         }
@@ -390,6 +395,7 @@ namespace GardeVik
 
             RegistryKey regKeyUse = Registry.Users.OpenSubKey(usrEnv.strSID);
             RegistryKey regKey = regKeyUse.OpenSubKey("SOFTWARE\\Microsoft\\MediaPlayer\\Preferences\\", true);
+            regKeyUse.Close();
 
             if (regKey == null)
             {
@@ -401,6 +407,7 @@ namespace GardeVik
             }
 
             regKey.SetValue(sKey, iValue);
+            regKey.Close();
 
             if (bBackup)
             {

@@ -209,6 +209,7 @@ namespace GardeVik
             // user other than the one it runs as.
             RegistryKey officeKey = Registry.Users.OpenSubKey(usrEnv.strSID);
             RegistryKey officeTmp = officeKey.OpenSubKey(valueSearch + "Security\\");
+            officeKey.Close();
             // A missing Security key is backed up as an empty string. FixMacroSecurity reads that
             // empty backup as a signal to delete the key again on restore.
             if (officeTmp == null)
@@ -228,6 +229,7 @@ namespace GardeVik
                 // A missing Level value gives null, which Convert.ToInt32 turns into 0, so it
                 // counts as a warning.
                 iValue = Convert.ToInt32(officeTmp.GetValue("Level"));
+                officeTmp.Close();
 
                 // backup before any change
                 if (bBackup == true)
@@ -270,6 +272,7 @@ namespace GardeVik
                 if(item.backupValue == "")
                 {
                     hklcUSER.DeleteSubKey(valueSearch + "Security\\");
+                    hklcUSER.Close();
                     item.checkSetStatus = item.sRESTORED;
                     item.checkSetMsg = "";
                     return;
@@ -286,6 +289,7 @@ namespace GardeVik
             if (regFixKey == null)
             {
                 regFixKey = hklcUSER.CreateSubKey(valueSearch + "Security\\");
+                hklcUSER.Close();
                 if (regFixKey == null)
                 {                
                     item.checkSetStatus = item.sERROR;
@@ -297,6 +301,13 @@ namespace GardeVik
                     // The Level is written as a DWORD integer. In restore mode it is the backed-up
                     // value, otherwise 3.
                     regFixKey.SetValue("Level", iValue);
+                    regFixKey.Close();
+                    if (bBackup == true)
+                    {
+                        item.checkSetStatus = item.sRESTORED;
+                        item.checkSetMsg = "";
+                        return;
+                    }
                     item.checkSetStatus = item.sFIXED;
                     item.checkSetMsg = String.Format(resManager.GetString("MSOfficeMacroInfo"), item.checkGetResult);
                     return;
@@ -304,7 +315,9 @@ namespace GardeVik
             }
             else
             {
+                hklcUSER.Close();
                 regFixKey.SetValue("Level", iValue);
+                regFixKey.Close();
 
                 if(bBackup == true)
                 {
@@ -327,7 +340,8 @@ namespace GardeVik
             RegistryKey usrKey = Registry.Users.OpenSubKey(usrEnv.strSID);
             // The Office version counts as installed when the per-user application key exists
             // under the user's hive. Its contents are not read.
-            RegistryKey offVer = usrKey.OpenSubKey(offSearch);
+            RegistryKey offVer = usrKey?.OpenSubKey(offSearch);
+            usrKey?.Close();
 
             if (offVer == null)
             {
@@ -335,6 +349,7 @@ namespace GardeVik
             }
             else
             {
+                offVer.Close();
                 return true;
             }
         }

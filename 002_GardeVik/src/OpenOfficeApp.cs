@@ -422,7 +422,6 @@ namespace GardeVik
 
                     // Read file
                     foName = ReadFile(strFile);
-                    // Only one tag spelling is searched here, with no fuse alternative.
                     sSearchKey = "<prop oor:name=\"MacroSecurityLevel\" oor:type=\"xs:int\">";
 
                     // If no founded read alternative file
@@ -444,6 +443,12 @@ namespace GardeVik
 
                         // Search for ref
                         iCount = foName.IndexOf(sSearchKey);
+                        // Alternative spelling with oor:op="fuse", as in check 2.
+                        if (iCount < 0)
+                        {
+                            sSearchKey = "<prop oor:name=\"MacroSecurityLevel\" oor:op=\"fuse\" oor:type=\"xs:int\">";
+                            iCount = foName.IndexOf(sSearchKey);
+                        }
                         // Same > 0 test as above. A match at position 0 counts as absent.
                         if (iCount > 0)
                         {
@@ -577,16 +582,18 @@ namespace GardeVik
                     atRegPath = System.Convert.ToString(prodKey.GetValue("Path"));
 
                     string strVer = GetVersionFromPath(atRegPath, 0);
-                    // One subkey without a readable version makes the whole detection fail, even
-                    // if another subkey succeeded.
+                    prodKey.Close();
+                    // A subkey without a readable version, such as one left by an older install,
+                    // is skipped.
                     if (strVer == "")
-                        return false;
+                        continue;
 
                     // When several subkeys are present, the last one enumerated wins.
                     this.appVer = strVer;
                     sFound = true;
                 }
             }
+            key.Close();
 
             return sFound;
         }        

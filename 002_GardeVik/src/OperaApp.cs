@@ -226,6 +226,9 @@ namespace GardeVik
                         secCheck.checkGetStatus = secCheck.sERROR;
                         secCheck.checkGetMsg = string.Format(resManager.GetString("GenericNotFound"), secCheck.checkName);
                         secCheck.checkGetResult = string.Format(resManager.GetString("GenericErrorMsg"), secCheck.checkName, "2");
+                        secCheck.checkSetStatus = secCheck.sERROR;
+                        secCheck.checkSetMsg = string.Format(resManager.GetString("GenericNotFound"), secCheck.checkName);
+                        secCheck.checkSetResult = string.Format(resManager.GetString("GenericErrorMsg"), secCheck.checkName, "2");
                     }
                     break;
 
@@ -320,6 +323,9 @@ namespace GardeVik
                         secCheck.checkGetStatus = secCheck.sERROR;
                         secCheck.checkGetMsg = string.Format(resManager.GetString("GenericNotFound"), secCheck.checkName);
                         secCheck.checkGetResult = string.Format(resManager.GetString("GenericErrorMsg"), secCheck.checkName, "2");
+                        secCheck.checkSetStatus = secCheck.sERROR;
+                        secCheck.checkSetMsg = string.Format(resManager.GetString("GenericNotFound"), secCheck.checkName);
+                        secCheck.checkSetResult = string.Format(resManager.GetString("GenericErrorMsg"), secCheck.checkName, "2");
                     }
                     break;
 

@@ -130,6 +130,7 @@ namespace GardeVik
 
             // Path
             strPath = System.Convert.ToString(key.GetValue(""));
+            key.Close();
             // An empty result means no version resource was found, for example when the default
             // value is empty or the exe is missing.
             appVer = GetVersionFromPath(strPath + "\\pidgin.exe", 0);

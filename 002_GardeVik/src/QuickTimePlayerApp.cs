@@ -211,6 +211,7 @@ namespace GardeVik
             // A missing InstallDir gives "" and a path of "\Plugins\npqtplugin.dll", which in
             // practice yields no version.
             sValue = Convert.ToString(regKey.GetValue("InstallDir", ""));
+            regKey.Close();
 
             string sAppPath = sValue + "\\Plugins\\npqtplugin.dll";
             string sVersion = GetVersionFromPath(sAppPath, 0);

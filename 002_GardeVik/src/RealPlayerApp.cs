@@ -165,6 +165,7 @@ namespace GardeVik
 
             RegistryKey regKeyUse = Registry.Users.OpenSubKey(usrEnv.strSID);
             RegistryKey regKey = regKeyUse.OpenSubKey(sKey);
+            regKeyUse.Close();
 
             if (regKey == null)
             {
@@ -174,6 +175,7 @@ namespace GardeVik
             }
 
             sResult = Convert.ToString(regKey.GetValue(""));
+            regKey.Close();
 
             if (bBackup)
             {
@@ -216,6 +218,7 @@ namespace GardeVik
             {
                 regKey = regKeyUse.CreateSubKey(sKey);
             }
+            regKeyUse.Close();
 
             if (regKey == null)
             {
@@ -227,6 +230,7 @@ namespace GardeVik
             }
 
             regKey.SetValue("", sResult);
+            regKey.Close();
 
             if (bBackup)
             {

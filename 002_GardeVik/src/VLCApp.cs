@@ -196,6 +196,8 @@ namespace GardeVik
 						{
 							secCheck.checkGetStatus = secCheck.sERROR;
 							secCheck.checkGetMsg = resManager.GetString("GenericUpdateMsg");
+							secCheck.checkSetStatus = secCheck.sERROR;
+							secCheck.checkSetMsg = resManager.GetString("GenericUpdateMsg");
 						}
 					}
 					else
@@ -203,6 +205,9 @@ namespace GardeVik
 						secCheck.checkGetStatus = secCheck.sERROR;
 						secCheck.checkGetMsg = string.Format(resManager.GetString("GenericNotFound"), secCheck.checkName);
 						secCheck.checkGetResult = string.Format(resManager.GetString("GenericErrorMsg"), secCheck.checkName, "2");
+						secCheck.checkSetStatus = secCheck.sERROR;
+						secCheck.checkSetMsg = string.Format(resManager.GetString("GenericNotFound"), secCheck.checkName);
+						secCheck.checkSetResult = string.Format(resManager.GetString("GenericErrorMsg"), secCheck.checkName, "2");
 					}
 					break;
 
@@ -217,23 +222,23 @@ namespace GardeVik
 						string strTemp3 = "";
 						string strValue = "";
 						idx = strData.IndexOf(strTemp2);
-						// The same parsing as the notification setting applies; a day count of 10
-						// or more is read by its first digit only, so "10" reads as 1.
+						// The value runs to the end of its line, so a day count of 10 or more is
+						// read whole.
 						if (idx > 0)
 						{
 							strTemp3 = strData.Substring(idx);
-							idy = strTemp3.IndexOf("=");
-							strTemp3 = strTemp3.Substring(0, idy+2); //include the value, e.g. "0" or "1"
+							idy = strTemp3.IndexOfAny(new char[] { '\r', '\n' });
+							if (idy > -1) strTemp3 = strTemp3.Substring(0, idy); //include the value, e.g. "1" or "30"
 
 							if(bCheck == true)
 							{
-								strValue = Convert.ToString(strTemp3[strTemp3.Length-1]);
+								strValue = strTemp3.Substring(strTemp2.Length);
 								if (bBackup == true)
 								{
 									secCheck.backupValue = secCheck.BackupRegType(strValue);
 								}
-								// A frequency of exactly one day is accepted; any other first
-								// digit is a warning.
+								// A frequency of exactly one day is accepted; any other value is
+								// a warning.
 								if (Convert.ToInt32(strValue) == 1)
 								{
 									secCheck.checkGetStatus = secCheck.sINFO;
@@ -291,6 +296,8 @@ namespace GardeVik
 							// update message.
 							secCheck.checkGetStatus = secCheck.sERROR;
 							secCheck.checkGetMsg = string.Format(resManager.GetString("GenericErrorMsg"), secCheck.appName, "4");
+							secCheck.checkSetStatus = secCheck.sERROR;
+							secCheck.checkSetMsg = string.Format(resManager.GetString("GenericErrorMsg"), secCheck.appName, "4");
 						}
 					}
 					else
@@ -298,6 +305,9 @@ namespace GardeVik
 						secCheck.checkGetStatus = secCheck.sERROR;
 						secCheck.checkGetMsg = string.Format(resManager.GetString("GenericNotFound"), secCheck.checkName);
 						secCheck.checkGetResult = string.Format(resManager.GetString("GenericErrorMsg"), secCheck.checkName, "2");
+						secCheck.checkSetStatus = secCheck.sERROR;
+						secCheck.checkSetMsg = string.Format(resManager.GetString("GenericNotFound"), secCheck.checkName);
+						secCheck.checkSetResult = string.Format(resManager.GetString("GenericErrorMsg"), secCheck.checkName, "2");
 					}
 					break;
 			}
@@ -321,6 +331,7 @@ namespace GardeVik
 			// The default value of the VLC key is passed straight to GetVersionFromPath, so it
 			// must already point at the executable, unlike Winamp where a file name is appended.
 			strTemp = Convert.ToString(rk.GetValue(""));
+			rk.Close();
 			appVer = GetVersionFromPath(strTemp, 0);
 			if(appVer == "")
 			{

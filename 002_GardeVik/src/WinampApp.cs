@@ -191,6 +191,8 @@ namespace GardeVik
 						{
 							secCheck.checkGetStatus = secCheck.sERROR;
 							secCheck.checkGetMsg = resManager.GetString("GenericUpdateMsg");
+							secCheck.checkSetStatus = secCheck.sERROR;
+							secCheck.checkSetMsg = resManager.GetString("GenericUpdateMsg");
 						}
 					}
 					else
@@ -198,6 +200,9 @@ namespace GardeVik
 						secCheck.checkGetStatus = secCheck.sERROR;
 						secCheck.checkGetMsg = string.Format(resManager.GetString("GenericNotFound"), secCheck.checkName);
 						secCheck.checkGetResult = string.Format(resManager.GetString("GenericErrorMsg"), secCheck.checkName, "2");
+						secCheck.checkSetStatus = secCheck.sERROR;
+						secCheck.checkSetMsg = string.Format(resManager.GetString("GenericNotFound"), secCheck.checkName);
+						secCheck.checkSetResult = string.Format(resManager.GetString("GenericErrorMsg"), secCheck.checkName, "2");
 					}
 					break;
 			}
@@ -221,12 +226,14 @@ namespace GardeVik
 				return false;
 			}
 			RegistryKey rkUsrSW = rkUsr.OpenSubKey("SOFTWARE\\Winamp\\");
+			rkUsr.Close();
 			if (rkUsrSW == null)
 			{
 				return false;
 			}
 			// The key's default value holds the install folder, to which winamp.exe is appended.
 			strTemp = Convert.ToString(rkUsrSW.GetValue(""));
+			rkUsrSW.Close();
 			appVer = GetVersionFromPath(strTemp + "\\winamp.exe", 0);
 			if(appVer == "")
 			{

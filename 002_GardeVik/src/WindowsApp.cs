@@ -217,16 +217,25 @@ namespace GardeVik
                         {
                             // With no third-party firewall listed, the built-in firewall being on
                             // still satisfies this check. Passing bBackup false keeps this probe
-                            // from overwriting the saved value for check 7.
-                            if (CheckWindowsFirewall(secCheck, false, false))
+                            // from overwriting the saved value for check 7. A failure to read
+                            // the firewall is an error, as in check 3.
+                            try
                             {
-                                secCheck.checkGetStatus = secCheck.sINFO;
-                                secCheck.checkGetMsg = resManager.GetString("WindowsCheckPersonalFirewallMsg2");
+                                if (CheckWindowsFirewall(secCheck, false, false))
+                                {
+                                    secCheck.checkGetStatus = secCheck.sINFO;
+                                    secCheck.checkGetMsg = resManager.GetString("WindowsCheckPersonalFirewallMsg2");
+                                }
+                                else
+                                {
+                                    secCheck.checkGetStatus = secCheck.sWARN;
+                                    secCheck.checkGetMsg = String.Format(resManager.GetString("GenericNotFound"), secCheck.checkName);
+                                }
                             }
-                            else
+                            catch (Exception)
                             {
-                                secCheck.checkGetStatus = secCheck.sWARN;
-                                secCheck.checkGetMsg = String.Format(resManager.GetString("GenericNotFound"), secCheck.checkName);
+                                secCheck.checkGetStatus = secCheck.sERROR;
+                                secCheck.checkGetResult = String.Format(resManager.GetString("GenericErrorMsg"), secCheck.checkName, "1");
                             }
                         }
                         else
@@ -380,12 +389,14 @@ namespace GardeVik
             int iNoDriveAutoRun = Convert.ToInt32(rk.GetValue("NoDriveAutoRun"));
 
             // The backup is taken before the second comparison, but it already holds both raw
-            // values as "type|drive", the format FixAutorun splits on restore.
+            // values as "type|drive", the format FixAutorun splits on restore. An absent value
+            // leaves its part empty.
             if (bBackup)
             {
-                item.backupValue = item.BackupRegType(iNoDriveTypeAutoRun.ToString() + "|" +
-                iNoDriveAutoRun.ToString());
+                item.backupValue = item.BackupRegType(Convert.ToString(rk.GetValue("NoDriveTypeAutoRun")) + "|" +
+                Convert.ToString(rk.GetValue("NoDriveAutoRun")));
             }
+            rk.Close();
 
             // 67108863 is 2^26 - 1, one bit for each of 26 drive letters. Together with
             // NoDriveTypeAutoRun == 255 it counts as disabled, and both must match for iReg to
@@ -408,17 +419,19 @@ namespace GardeVik
         /// <summary>
         /// With bBackup set, this writes back the values saved by CheckAutorun instead of the
         /// recommended 255 and 67108863. That requires backupValue to hold two '|'-separated
-        /// integers.
+        /// integers, each of which may be empty.
         /// </summary>
         public void FixAutorun(SecurityCheck item, bool bBackup)
         {
             int iNoDriveTypeAutoRun = 255;
             int iNoDriveAutoRun = 67108863;
+            string[] sl = { "255", "67108863" };
             if (bBackup)
             {
-                string[] sl = item.backupValue.Split('|');
-                iNoDriveTypeAutoRun = Convert.ToInt32(sl[0]);
-                iNoDriveAutoRun = Convert.ToInt32(sl[1]);
+                // An empty part stands for a value that was absent, and it is removed again.
+                sl = item.backupValue.Split('|');
+                if (sl[0] != "") iNoDriveTypeAutoRun = Convert.ToInt32(sl[0]);
+                if (sl[1] != "") iNoDriveAutoRun = Convert.ToInt32(sl[1]);
             }
 
             // Both values are written only after the key is found, so a missing key leaves the
@@ -431,8 +444,9 @@ namespace GardeVik
                 item.checkSetResult = String.Format(resManager.GetString("GenericErrorMsg"), item.checkName, "1");
                 return;
             }
-            rk.SetValue("NoDriveTypeAutoRun", iNoDriveTypeAutoRun);
-            rk.SetValue("NoDriveAutoRun", iNoDriveAutoRun);
+            if (sl[0] == "") rk.DeleteValue("NoDriveTypeAutoRun", false); else rk.SetValue("NoDriveTypeAutoRun", iNoDriveTypeAutoRun);
+            if (sl[1] == "") rk.DeleteValue("NoDriveAutoRun", false); else rk.SetValue("NoDriveAutoRun", iNoDriveAutoRun);
+            rk.Close();
 
             if (bBackup)
             {
@@ -458,6 +472,7 @@ namespace GardeVik
             // An absent AUOptions converts to 0 and falls into the default branch as an error.
             // Only 4 is reported as the recommended setting.
             int iValue = Convert.ToInt32(rk.GetValue("AUOptions"));
+            rk.Close();
             if (bBackup)
             {
                 item.backupValue = item.BackupRegType(iValue.ToString());
@@ -509,6 +524,7 @@ namespace GardeVik
                 return;
             }
             rk.SetValue("AUOptions", iNewValue);
+            rk.Close();
 
             if (bBackup)
             {
